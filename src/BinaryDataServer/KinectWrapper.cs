@@ -72,12 +72,12 @@ namespace KinectCS
         }
 
         public Point getDisplayPosition(Joint joint) {
-            float colorX, colorY;
-            this.Core.SkeletonEngine.SkeletonToDepthImage(joint.Position, out colorX, out colorY);
-            colorX *= 320;
-            colorY *= 240;
+            float depthX, depthY;
+            this.Core.SkeletonEngine.SkeletonToDepthImage(joint.Position, out depthX, out depthY);
+            depthX *= 320;
+            depthY *= 240;
             int x, y;
-            this.Core.NuiCamera.GetColorPixelCoordinatesFromDepthPixel(ImageResolution.Resolution640x480, new ImageViewArea(), (int)colorX, (int)colorY, 0, out x, out y);
+            this.Core.NuiCamera.GetColorPixelCoordinatesFromDepthPixel(ImageResolution.Resolution640x480, new ImageViewArea(), (int)depthX, (int)depthY, 0, out x, out y);
             
             return new Point(x, y);
         }
