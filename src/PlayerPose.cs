@@ -33,7 +33,7 @@ namespace KinectCS {
             x = j2.Position.X - j1.Position.X;
             y = j2.Position.Y - j1.Position.Y;
             z = j2.Position.Z - j1.Position.Z;
-            float r = (float)Math.Sqrt((double)(x * x + y * y + z * z));
+            float r = (float)Math.Sqrt(x * x + y * y + z * z);
             if (r > 0) {
                 x = x / r;
                 y = y / r;
