@@ -129,8 +129,7 @@ namespace KinectCS
                 }
                 skeleton_number++;
             }
-            string sending_msg = "";
-            sending_msg = String.Format("<Begin> {0:d}\n", detected_skeleton_cnt);
+            string sending_msg = String.Format("<Begin> {0:d}\n", detected_skeleton_cnt);
             sending_msg += protocol_msg;
             sending_msg += "<End>\n";
 
